@@ -130,9 +130,10 @@ public class Percentile : IBinarySerialize
     public void Write(BinaryWriter w)
     {
         PercentileCalculator _percentile = new PercentileCalculator();
-        // Only the computed result is written, and Terminate returns it once it has been read
-        // back.
+        // The computed result is written, then the fraction, in the order Read expects; Terminate
+        // returns the result once it has been read back.
         w.Write((double)_percentile.GetPercentileCalculator(AccumilatedData, PercentileNth));
+        w.Write((double)PercentileNth);
     }
 
 }
