@@ -79,8 +79,8 @@ public class Median : IBinarySerialize
         // Sorts in descending order; the median is the same either way.
         NumericCollection.Sort(SortValues);
 
-        // Groups above one hundred values return zero instead of a median.
-        if (count <= 100)
+        // Groups above one hundred values, or with none, return zero instead of a median.
+        if (count > 0 && count <= 100)
         {
             if (count % 2 == 0)
             {

@@ -18,7 +18,7 @@ public class PercentileCalculator
         int k = (int)Math.Floor(n.Value);
         SqlDouble d = n - k;
 
-        if (rowCount <= 100)
+        if (rowCount > 0 && rowCount <= 100)
         {
             // With a single value, or a rank at the last position, there is no upper neighbour to
             // interpolate with.
@@ -65,8 +65,8 @@ public class PercentileCalculator
 public class Percentile : IBinarySerialize
 {
     /// <summary>
-    /// The fraction is stored per row, and the last non-null one accumulated is used; Merge does
-    /// not take the other side's.
+    /// The fraction is stored per row, and the last non-null one accumulated is used; Merge takes
+    /// the other side's only when this side has no rows.
     /// </summary>
     private List<SqlDouble> AccumilatedData;
     private SqlDouble Result;
@@ -100,6 +100,7 @@ public class Percentile : IBinarySerialize
     /// <param name="other"></param>
     public void Merge(Percentile other)
     {
+        if (this.AccumilatedData.Count == 0) this.PercentileNth = other.PercentileNth;
         this.AccumilatedData.AddRange(other.AccumilatedData);
     }
 

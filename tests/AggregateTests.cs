@@ -14,12 +14,15 @@ public class AggregateTests
     public void MedianJobSkipsNullAndAveragesTheMiddlePair()
     {
         Assert.Equal(5.5, Host.Run(new[] { "median", "9", "7", "NULL", "4", "1" }).Value);
+        Assert.Equal(0.0, Host.Run(new[] { "median", "NULL", "NULL" }).Value);
     }
 
     [Fact]
     public void PercentileJobInterpolatesOverTheDescendingSort()
     {
         Assert.Equal(3.8, Host.Run(new[] { "percentile", "0.3", "1", "2", "3", "4", "5" }).Value, 10);
+        Assert.Equal(2.4, Host.Run(new[] { "percentile", "0.3", "NULL", "1", "NULL", "3" }).Value, 10);
+        Assert.Equal(0.0, Host.Run(new[] { "percentile", "0.3", "NULL" }).Value);
     }
 
     [Fact]
