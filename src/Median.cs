@@ -12,12 +12,12 @@ using System.Collections.Generic;
 [Microsoft.SqlServer.Server.SqlUserDefinedAggregate(Microsoft.SqlServer.Server.Format.UserDefined, MaxByteSize = 8000)]
 public class Median : IBinarySerialize
 {
-    private List<SqlDouble> AccumilatedData;
+    private List<SqlDouble> AccumulatedData;
     private SqlDouble Result;
 
     public void Init()
     {
-        this.AccumilatedData = new List<SqlDouble>();
+        this.AccumulatedData = new List<SqlDouble>();
         this.Result = 0;
     }
 
@@ -30,7 +30,7 @@ public class Median : IBinarySerialize
         // Nulls are skipped, so they count neither toward the median nor toward the limit of one
         // hundred values.
         if (value.IsNull) return;
-        AccumilatedData.Add(value.Value);
+        AccumulatedData.Add(value.Value);
     }
 
     /// <summary>
@@ -39,7 +39,7 @@ public class Median : IBinarySerialize
     /// <param name="other"></param>
     public void Merge(Median other)
     {
-        this.AccumilatedData.AddRange(other.AccumilatedData);
+        this.AccumulatedData.AddRange(other.AccumulatedData);
     }
 
     /// <summary>
@@ -69,7 +69,7 @@ public class Median : IBinarySerialize
     {
         // The median is worked out here, at serialization time; Terminate only returns what Read
         // restored.
-        w.Write((double)GetMedian(AccumilatedData));
+        w.Write((double)GetMedian(AccumulatedData));
     }
 
 

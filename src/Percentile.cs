@@ -68,7 +68,7 @@ public class Percentile : IBinarySerialize
     /// The fraction is stored per row, and the last non-null one accumulated is used; Merge takes
     /// the other side's only when this side has no rows.
     /// </summary>
-    private List<SqlDouble> AccumilatedData;
+    private List<SqlDouble> AccumulatedData;
     private SqlDouble Result;
     private SqlDouble PercentileNth;
 
@@ -77,7 +77,7 @@ public class Percentile : IBinarySerialize
     /// </summary>
     public void Init()
     {
-        this.AccumilatedData = new List<SqlDouble>();
+        this.AccumulatedData = new List<SqlDouble>();
         this.PercentileNth = 0.0;
         this.Result = 0;
     }
@@ -90,7 +90,7 @@ public class Percentile : IBinarySerialize
     {
         // A row is skipped if either its value or its fraction is null.
         if (value.IsNull || pNth.IsNull) return;
-        AccumilatedData.Add(value.Value);
+        AccumulatedData.Add(value.Value);
         PercentileNth = pNth;
     }
 
@@ -100,8 +100,8 @@ public class Percentile : IBinarySerialize
     /// <param name="other"></param>
     public void Merge(Percentile other)
     {
-        if (this.AccumilatedData.Count == 0) this.PercentileNth = other.PercentileNth;
-        this.AccumilatedData.AddRange(other.AccumilatedData);
+        if (this.AccumulatedData.Count == 0) this.PercentileNth = other.PercentileNth;
+        this.AccumulatedData.AddRange(other.AccumulatedData);
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ public class Percentile : IBinarySerialize
         PercentileCalculator _percentile = new PercentileCalculator();
         // The computed result is written, then the fraction, in the order Read expects; Terminate
         // returns the result once it has been read back.
-        w.Write((double)_percentile.GetPercentileCalculator(AccumilatedData, PercentileNth));
+        w.Write((double)_percentile.GetPercentileCalculator(AccumulatedData, PercentileNth));
         w.Write((double)PercentileNth);
     }
 
