@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 public class PercentileCalculator
 {
-    public SqlDouble GetPercentileCalculator(List<SqlDouble> NumericCollection, SqlDouble PercentileNth)
+    public SqlDouble GetPercentile(List<SqlDouble> NumericCollection, SqlDouble PercentileNth)
     {
         int rowCount = NumericCollection.Count; //this is the number of rows
         // Sorts descending, so a low fraction selects from the largest values.
@@ -130,10 +130,10 @@ public class Percentile : IBinarySerialize
     /// <param name="w"></param>
     public void Write(BinaryWriter w)
     {
-        PercentileCalculator _percentile = new PercentileCalculator();
+        PercentileCalculator calculator = new PercentileCalculator();
         // The computed result is written, then the fraction, in the order Read expects; Terminate
         // returns the result once it has been read back.
-        w.Write((double)_percentile.GetPercentileCalculator(AccumulatedData, PercentileNth));
+        w.Write((double)calculator.GetPercentile(AccumulatedData, PercentileNth));
         w.Write((double)PercentileNth);
     }
 

@@ -36,14 +36,14 @@ public class AggregateTests
     {
         double[] many = Enumerable.Range(1, 101).Select(i => (double)i).ToArray();
         Assert.Equal(0.0, new Median().GetMedian(Values(many)).Value);
-        Assert.Equal(0.0, new PercentileCalculator().GetPercentileCalculator(Values(many), 0.5).Value);
+        Assert.Equal(0.0, new PercentileCalculator().GetPercentile(Values(many), 0.5).Value);
     }
 
     [Fact]
     public void PercentileWithoutAnUpperNeighbourTakesTheValueAtItsRank()
     {
         PercentileCalculator calculator = new PercentileCalculator();
-        Assert.Equal(7.0, calculator.GetPercentileCalculator(Values(7), 0.3).Value);
-        Assert.Equal(1.0, calculator.GetPercentileCalculator(Values(3, 1, 5, 2), 1).Value);
+        Assert.Equal(7.0, calculator.GetPercentile(Values(7), 0.3).Value);
+        Assert.Equal(1.0, calculator.GetPercentile(Values(3, 1, 5, 2), 1).Value);
     }
 }
