@@ -24,7 +24,7 @@ public class PercentileCalculator
             // interpolate with.
             if (rowCount == 1 || k >= rowCount)
             {
-                return (NumericCollection[k - 1]);
+                return NumericCollection[k - 1];
             }
             else
             {
@@ -41,7 +41,7 @@ public class PercentileCalculator
 
     public int SortValues(SqlDouble a, SqlDouble b)
     {
-        int returnVal = 0;
+        int returnVal;
 
         if ((a < b).IsTrue)
         {
